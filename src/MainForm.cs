@@ -49,7 +49,7 @@ namespace VLCRemote
             this.skinsTable = new Hashtable();
             // Config and skin folders are resolved relative to the executable's folder, not the
             // working directory.
-            string curDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string curDir = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
             bool isValid = LoadXmlFile(Path.Combine(curDir, ConfigFiles.MainConfig), this.xmlConfig);
             if (!isValid)
@@ -118,7 +118,7 @@ namespace VLCRemote
         /// </summary>
         private void EnumSkinFolder(string folder)
         {
-            string curDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string curDir = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             string skinFolder = Path.Combine(curDir, folder);
             DirectoryInfo skinBaseFolder = new DirectoryInfo(skinFolder);
             DirectoryInfo[] skinFolders = skinBaseFolder.GetDirectories();
