@@ -49,10 +49,10 @@ namespace VLCRemote
         #region configuration
         public void LoadCommandsFile(string commandsFile)
         {
-            // CodeBase is a file URI, so the directory keeps a "file:" prefix; a rooted
+            // CodeBase is a file URI, so LocalPath turns it into a plain path; a rooted
             // commandsFile makes Path.Combine ignore it.
-            string localPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-            string fileName = Path.Combine(localPath, commandsFile);
+            string localPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
+            string fileName = (commandsFile != null) ? Path.Combine(localPath, commandsFile) : null;
 
             // Without a commands file every command lookup finds nothing and RunCommand returns
             // false.
