@@ -91,10 +91,34 @@ namespace VLCRemote.Tests
                 log.Level = before;
             }
 
-            string file = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Logger).Assembly.CodeBase).LocalPath), "log_" + DateTime.Now.ToString("MM_dd_yyyy") + ".txt");
-            string text = File.ReadAllText(file);
+            string text = LogText();
             Assert.Contains("warning " + mark, text);
             Assert.DoesNotContain("debug " + mark, text);
+        }
+
+        [Fact]
+        public void PreventSleepTimerTicksAtLeastEveryThirtySecondsAndReachesTheLibrary()
+        {
+            using (MainForm form = new MainForm())
+            {
+                Timer timer = Private.Get<Timer>(form, "timerPreventSleep");
+                Assert.True(timer.Enabled);
+                Assert.Equal(30000, timer.Interval);
+                Private.Call(form, "CreatePreventSleepTimer", 10);
+                Assert.Equal(30000, timer.Interval);
+                Private.Call(form, "CreatePreventSleepTimer", 45);
+                Assert.Equal(45000, timer.Interval);
+
+                int before = LogText().Split(new[] { "Exception" }, StringSplitOptions.None).Length;
+                Private.Call(form, "OnTimerPreventSleepTick", timer, EventArgs.Empty);
+                Assert.Equal(before, LogText().Split(new[] { "Exception" }, StringSplitOptions.None).Length);
+            }
+        }
+
+        private static string LogText()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Logger).Assembly.CodeBase).LocalPath), "log_" + DateTime.Now.ToString("MM_dd_yyyy") + ".txt");
+            return File.Exists(file) ? File.ReadAllText(file) : "";
         }
 
         private static void WriteSkin(string folder, string file, string name, int width, int height)
