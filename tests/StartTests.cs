@@ -18,6 +18,7 @@ namespace VLCRemote.Tests
         {
             using (MainForm form = new MainForm())
             {
+                Assert.Equal(Logger.LogLevel.Error, Logger.GetInstance().Level);
                 ImageScreen screen = Private.Get<ImageScreen>(form, "imageScreen");
                 List<TextArea> texts = Private.Get<List<TextArea>>(screen, "textAreas");
                 Assert.Equal("Not connected", texts.Single(t => t.Name == TextAreas.NowPlaying).Value);
