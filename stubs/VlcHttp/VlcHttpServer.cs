@@ -20,7 +20,6 @@ namespace VlcHttp
 
         private readonly HttpListener listener = new HttpListener();
         private readonly string mediaFolder;
-        private readonly object sync = new object();
 
         private readonly List<string> playlist = new List<string>();
         private int current = -1;
@@ -78,11 +77,8 @@ namespace VlcHttp
 
                 try
                 {
-                    byte[] body;
-                    lock (this.sync)
-                    {
-                        body = Encoding.UTF8.GetBytes(this.Handle(context.Request));
-                    }
+                    // One thread serves every request, so the player's state needs no lock.
+                    byte[] body = Encoding.UTF8.GetBytes(this.Handle(context.Request));
                     context.Response.ContentType = "text/xml; charset=utf-8";
                     context.Response.OutputStream.Write(body, 0, body.Length);
                 }
