@@ -206,7 +206,7 @@ namespace VLCRemote
             this.Menu = this.connectionFormMenu;
             this.Name = "ConnectionForm";
             this.Text = "Settings";
-            this.Activated += new EventHandler(OnActivatedConnectionForm);
+            this.Load += new EventHandler(OnLoadConnectionForm);
             this.panelMain.ResumeLayout(false);
             this.ResumeLayout(false);
 
@@ -274,9 +274,9 @@ namespace VLCRemote
 
         /// <summary>
         /// Runs each time the dialog is shown, so anything edited and then cancelled is replaced by
-        /// the last accepted values.
+        /// the last accepted values; coming back from another window keeps the edits.
         /// </summary>
-        private void OnActivatedConnectionForm(object sender, EventArgs e)
+        private void OnLoadConnectionForm(object sender, EventArgs e)
         {
             this.textPort.Text = port;
             this.textServer.Text = server;
