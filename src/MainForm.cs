@@ -58,6 +58,7 @@ namespace VLCRemote
                 MessageBox.Show("Couldn't load configuration File");
                 this.Close();
                 Application.Exit();
+                return;
             }
 
             try

@@ -13,7 +13,12 @@ namespace VLCRemote
         [MTAThread]
         static void Main()
         {
-            Application.Run(new MainForm());
+            MainForm mainForm = new MainForm();
+            // The form closes itself, and so is disposed, when its configuration can't be loaded.
+            if (!mainForm.IsDisposed)
+            {
+                Application.Run(mainForm);
+            }
         }
     }
 }
