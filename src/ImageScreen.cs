@@ -26,9 +26,14 @@ namespace VLCRemote
                     baseImageFile = value;
                     if (baseImageFile != null)
                     {
-                        // Earlier bitmaps are replaced without being disposed; a load failure
-                        // keeps the old image while the getter already reports the new path.
-                        baseImage = new Bitmap(baseImageFile);
+                        // The earlier bitmap is disposed once the new one has loaded; a load
+                        // failure keeps the old image while the getter already reports the new path.
+                        Image image = new Bitmap(baseImageFile);
+                        if (baseImage != null)
+                        {
+                            baseImage.Dispose();
+                        }
+                        baseImage = image;
                     }
                 }
                 catch (Exception e)
@@ -51,7 +56,12 @@ namespace VLCRemote
                     mouseoverImageFile = value;
                     if (mouseoverImageFile != null)
                     {
-                        mouseoverImage = new Bitmap(mouseoverImageFile);
+                        Image image = new Bitmap(mouseoverImageFile);
+                        if (mouseoverImage != null)
+                        {
+                            mouseoverImage.Dispose();
+                        }
+                        mouseoverImage = image;
                     }
                 }
                 catch (Exception e)
@@ -74,7 +84,12 @@ namespace VLCRemote
                     mousedownImageFile = value;
                     if (mousedownImageFile != null)
                     {
-                        mousedownImage = new Bitmap(mousedownImageFile);
+                        Image image = new Bitmap(mousedownImageFile);
+                        if (mousedownImage != null)
+                        {
+                            mousedownImage.Dispose();
+                        }
+                        mousedownImage = image;
                     }
                 }
                 catch (Exception e)
@@ -183,6 +198,8 @@ namespace VLCRemote
                 BaseImage = Path.Combine(folder, configNode.SelectSingleNode(@"BaseImage").InnerText);
                 MouseOverImage = Path.Combine(folder, configNode.SelectSingleNode(@"MouseOverImage").InnerText);
                 MouseDownImage = Path.Combine(folder, configNode.SelectSingleNode(@"MouseDownImage").InnerText);
+                // Repaint all of it, so no part of the previous skin stays on screen.
+                Invalidate();
             }
             catch (Exception e)
             {
@@ -216,10 +233,15 @@ namespace VLCRemote
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            // The buffer is sized once at the first paint and is not resized, so later growth of
-            // the control is not drawn.
-            if (imgOffscreen == null)
+            // The buffer is made again at the control's new size whenever that size has changed.
+            if ((imgOffscreen == null) || (imgOffscreen.Size != ClientSize))
             {
+                if (imgOffscreen != null)
+                {
+                    gxOff.Dispose();
+                    gxOff = null;
+                    imgOffscreen.Dispose();
+                }
                 imgOffscreen = new Bitmap(ClientSize.Width, ClientSize.Height);
             }
 
@@ -260,7 +282,10 @@ namespace VLCRemote
             {
                 foreach (TextArea t in textAreas)
                 {
-                    gxOff.DrawString(t.Value, t.Font, new SolidBrush(t.Color), t.Rectangle);
+                    using (SolidBrush brush = new SolidBrush(t.Color))
+                    {
+                        gxOff.DrawString(t.Value, t.Font, brush, t.Rectangle);
+                    }
                 }
             }
 
