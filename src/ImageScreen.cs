@@ -4,6 +4,7 @@ using System.Xml;
 using System.Drawing;
 using System.Collections.Generic;
 using System.IO;
+using VLCRemote.Constants;
 
 namespace VLCRemote
 {
@@ -158,18 +159,18 @@ namespace VLCRemote
                 commands.Clear();
                 textAreas.Clear();
 
-                XmlNodeList nodeList = xml.SelectNodes(@"descendant::region");
+                XmlNodeList nodeList = xml.SelectNodes(XMLTags.DecendantRegion);
                 foreach (XmlNode node in nodeList)
                 {
-                    int x = Convert.ToInt32(node.SelectSingleNode(@"X").InnerText);
-                    int y = Convert.ToInt32(node.SelectSingleNode(@"Y").InnerText);
-                    int width = Convert.ToInt32(node.SelectSingleNode(@"Width").InnerText);
-                    int height = Convert.ToInt32(node.SelectSingleNode(@"Height").InnerText);
+                    int x = Convert.ToInt32(node.SelectSingleNode(XMLTags.X).InnerText);
+                    int y = Convert.ToInt32(node.SelectSingleNode(XMLTags.Y).InnerText);
+                    int width = Convert.ToInt32(node.SelectSingleNode(XMLTags.Width).InnerText);
+                    int height = Convert.ToInt32(node.SelectSingleNode(XMLTags.Height).InnerText);
                     regions.Add(new Rectangle(x, y, width, height));
-                    commands.Add(node.SelectSingleNode(@"name").InnerText);
+                    commands.Add(node.SelectSingleNode(XMLTags.Name).InnerText);
                 }
 
-                nodeList = xml.SelectNodes(@"descendant::text");
+                nodeList = xml.SelectNodes(XMLTags.DecendantText);
                 foreach (XmlNode node in nodeList)
                 {
                     string name;
@@ -179,25 +180,25 @@ namespace VLCRemote
                     string value;
                     int color;
 
-                    name = node.SelectSingleNode(@"name").InnerText;
-                    x = Convert.ToInt32(node.SelectSingleNode(@"X").InnerText);
-                    y = Convert.ToInt32(node.SelectSingleNode(@"Y").InnerText);
-                    width = Convert.ToInt32(node.SelectSingleNode(@"Width").InnerText);
-                    height = Convert.ToInt32(node.SelectSingleNode(@"Height").InnerText);
-                    size = Convert.ToSingle(node.SelectSingleNode(@"Size").InnerText);
-                    font = node.SelectSingleNode(@"Font").InnerText;
-                    value = node.SelectSingleNode(@"InitialValue").InnerText;
+                    name = node.SelectSingleNode(XMLTags.Name).InnerText;
+                    x = Convert.ToInt32(node.SelectSingleNode(XMLTags.X).InnerText);
+                    y = Convert.ToInt32(node.SelectSingleNode(XMLTags.Y).InnerText);
+                    width = Convert.ToInt32(node.SelectSingleNode(XMLTags.Width).InnerText);
+                    height = Convert.ToInt32(node.SelectSingleNode(XMLTags.Height).InnerText);
+                    size = Convert.ToSingle(node.SelectSingleNode(XMLTags.TextSize).InnerText);
+                    font = node.SelectSingleNode(XMLTags.Font).InnerText;
+                    value = node.SelectSingleNode(XMLTags.InitialValue).InnerText;
                     // Color is hex, with alpha in the top byte; "FF000000" is opaque black and
                     // "000000" is fully transparent.
-                    color = Convert.ToInt32(node.SelectSingleNode(@"Color").InnerText, 16);
+                    color = Convert.ToInt32(node.SelectSingleNode(XMLTags.Color).InnerText, 16);
 
                     textAreas.Add(new TextArea(name, x, y, width, height, font, size, value, Color.FromArgb(color)));
                 }
 
-                XmlNode configNode = xml.SelectSingleNode(@"descendant::config");
-                BaseImage = Path.Combine(folder, configNode.SelectSingleNode(@"BaseImage").InnerText);
-                MouseOverImage = Path.Combine(folder, configNode.SelectSingleNode(@"MouseOverImage").InnerText);
-                MouseDownImage = Path.Combine(folder, configNode.SelectSingleNode(@"MouseDownImage").InnerText);
+                XmlNode configNode = xml.SelectSingleNode(XMLTags.DecendantConfig);
+                BaseImage = Path.Combine(folder, configNode.SelectSingleNode(XMLTags.BaseImage).InnerText);
+                MouseOverImage = Path.Combine(folder, configNode.SelectSingleNode(XMLTags.MouseOverImage).InnerText);
+                MouseDownImage = Path.Combine(folder, configNode.SelectSingleNode(XMLTags.MouseDownImage).InnerText);
                 // Repaint all of it, so no part of the previous skin stays on screen.
                 Invalidate();
             }

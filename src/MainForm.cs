@@ -63,13 +63,13 @@ namespace VLCRemote
 
             try
             {
-                XmlNode mainConfigRoot = this.xmlConfig.SelectSingleNode("descendant::config");
+                XmlNode mainConfigRoot = this.xmlConfig.SelectSingleNode(XMLTags.DecendantConfig);
                 Logger log = Logger.GetInstance();
                 // Set the level first so every later message is filtered by the configured level.
-                log.Level = (Logger.LogLevel)Convert.ToInt32(mainConfigRoot.SelectSingleNode("LogLevel").InnerText);
+                log.Level = (Logger.LogLevel)Convert.ToInt32(mainConfigRoot.SelectSingleNode(XMLTags.LogLevel).InnerText);
                 log.Debug("Log Created");
 
-                EnumSkinFolder(mainConfigRoot.SelectSingleNode("SkinFolder").InnerText);
+                EnumSkinFolder(mainConfigRoot.SelectSingleNode(XMLTags.SkinFolder).InnerText);
 
                 // Order matters: skins must be enumerated before the dialog lists them, and the
                 // dialog must exist before ApplySkin writes its Skin property.
@@ -79,18 +79,18 @@ namespace VLCRemote
 
                 this.browseForm = new BrowseForm(this.vlcClient);
 
-                XmlNode fileBrowseNode = this.xmlConfig.SelectSingleNode("descendant::fileBrowse");
-                XmlNodeList filters = fileBrowseNode.SelectNodes("descendant::filter");
+                XmlNode fileBrowseNode = this.xmlConfig.SelectSingleNode(XMLTags.DecendantFileBrowse);
+                XmlNodeList filters = fileBrowseNode.SelectNodes(XMLTags.DecendantFilter);
 
                 //passing each one of them to the browse form
                 foreach (XmlNode filterNode in filters)
                 {
-                    string filterName = filterNode.SelectSingleNode("name").InnerText;
-                    string filterExt = filterNode.SelectSingleNode("extentions").InnerText;
+                    string filterName = filterNode.SelectSingleNode(XMLTags.Name).InnerText;
+                    string filterExt = filterNode.SelectSingleNode(XMLTags.Extentions).InnerText;
                     this.browseForm.AddFilter(filterName, filterExt);
                 }
                 //create the prevent sleep timer according to the defined timeout in main configuration
-                this.CreatePreventSleepTimer(Convert.ToInt32(mainConfigRoot.SelectSingleNode("SystemIdealTimeout").InnerText));
+                this.CreatePreventSleepTimer(Convert.ToInt32(mainConfigRoot.SelectSingleNode(XMLTags.SystemIdealTimeout).InnerText));
             }
             catch (Exception ex)
             {
@@ -103,9 +103,9 @@ namespace VLCRemote
         private void CreatePreventSleepTimer(int timeout)
         {
             //verify that the given timeout is minimum 30 seconds
-            if (timeout < 30)
+            if (timeout < XMLTags.IdealTimeoutMinVal)
             {
-                timeout = 30;
+                timeout = XMLTags.IdealTimeoutMinVal;
             }
             // Seconds to milliseconds; a configured 10 is raised to 30 and gives 30000, while 45
             // gives 45000.
@@ -142,10 +142,10 @@ namespace VLCRemote
                     {
                         try
                         {
-                            XmlNode skinConfigRoot = skinConfig.SelectSingleNode("descendant::config");
-                            string skinName = skinConfigRoot.SelectSingleNode("name").InnerText;
-                            int width = Convert.ToInt32(skinConfigRoot.SelectSingleNode("Width").InnerText);
-                            int height = Convert.ToInt32(skinConfigRoot.SelectSingleNode("Height").InnerText);
+                            XmlNode skinConfigRoot = skinConfig.SelectSingleNode(XMLTags.DecendantConfig);
+                            string skinName = skinConfigRoot.SelectSingleNode(XMLTags.Name).InnerText;
+                            int width = Convert.ToInt32(skinConfigRoot.SelectSingleNode(XMLTags.Width).InnerText);
+                            int height = Convert.ToInt32(skinConfigRoot.SelectSingleNode(XMLTags.Height).InnerText);
 
                             //verifying that the required height and width
                             //is not larger than allowed
@@ -294,7 +294,7 @@ namespace VLCRemote
                 // double the backslash added for each quote. C:\a's.mp3 becomes C:\\a\'s.mp3.
                 string fPath = this.browseForm.SelectedFile.FullPath.Replace("\\", "\\\\");
                 fPath = fPath.Replace("'","\\'");
-                vlcClient.RunCommand("Add2Playlist", fPath);
+                vlcClient.RunCommand(Commands.Add2Playlist, fPath);
             }
         }
 
@@ -314,27 +314,27 @@ namespace VLCRemote
 
             vlcClient.UpdateStatus();
 
-            imageScreen.SetText("txtNowPlaying", vlcClient.GetParam("state") + " - " + vlcClient.GetCurrentPlayedItem());
+            imageScreen.SetText(TextAreas.NowPlaying, vlcClient.GetParam(Parameters.State) + " - " + vlcClient.GetCurrentPlayedItem());
             // Volume is scaled against 512 and truncated: 256 shows 50%, 300 shows 58%, and values
             // above 512 show more than 100%.
-            int volume = (int)((double.Parse(vlcClient.GetParam("volume")) * 100) / 512);
-            imageScreen.SetText("txtVolume", volume+"%");
+            int volume = (int)((double.Parse(vlcClient.GetParam(Parameters.Volume)) * 100) / Parameters.MaxVolume);
+            imageScreen.SetText(TextAreas.Volume, volume+"%");
 
-            long lPlayedSecond = long.Parse(vlcClient.GetParam("time"));
-            long lLengthSeconds = long.Parse(vlcClient.GetParam("length"));
+            long lPlayedSecond = long.Parse(vlcClient.GetParam(Parameters.Time));
+            long lLengthSeconds = long.Parse(vlcClient.GetParam(Parameters.Length));
 
             // Time and length are whole seconds; 3725 is shown as 01:02:05.
             TimeSpan playedSecond = TimeSpan.FromSeconds(lPlayedSecond);
             TimeSpan lengthSeconds = TimeSpan.FromSeconds(lLengthSeconds);
 
-            imageScreen.SetText("txtTime", playedSecond.ToString() +" / "+ lengthSeconds.ToString());
+            imageScreen.SetText(TextAreas.Time, playedSecond.ToString() +" / "+ lengthSeconds.ToString());
         }
 
         private void OnImageScreenCommandEvent(object sender, CommandEventArgs e)
         {
             switch (e.name)
             {
-                case "Browse":
+                case Commands.Browse:
                     // Commands connect on demand; if the user cancels or the connection fails,
                     // return before the status refresh at the end.
                     if (!vlcClient.IsConnected)
@@ -349,7 +349,7 @@ namespace VLCRemote
 
                     this.Browse();
                     break;
-                case "Exit":
+                case Commands.Exit:
                     DialogResult diaRslt = MessageBox.Show("Quit?",
                                                             Assembly.GetExecutingAssembly().GetName().Name,
                                                             MessageBoxButtons.YesNo,
@@ -361,10 +361,10 @@ namespace VLCRemote
                         Application.Exit();
                     }
                     break;
-                case "Settings":
+                case Commands.Settings:
                     this.Connect();
                     break;
-                case "Play":
+                case Commands.Play:
                     if (!vlcClient.IsConnected)
                     {
                         this.Connect();
@@ -379,14 +379,14 @@ namespace VLCRemote
                     // only "stop" starts playback, any other state, including a missing one, sends
                     // Pause.
                     vlcClient.UpdateStatus();
-                    string status = vlcClient.GetParam("state");
-                    if ((null != status) && (status.ToLower() == "stop"))
+                    string status = vlcClient.GetParam(Parameters.State);
+                    if ((null != status) && (status.ToLower() == States.Stop))
                     {
-                        vlcClient.RunCommand("Play");
+                        vlcClient.RunCommand(Commands.Play);
                     }
                     else
                     {
-                        vlcClient.RunCommand("Pause");
+                        vlcClient.RunCommand(Commands.Pause);
                     }
                     break;
                 default:

@@ -169,12 +169,12 @@ namespace VLCRemote
             {
                 // The name is placed inside quotes without escaping, so a name containing an
                 // apostrophe makes the XPath invalid and is logged rather than run.
-                string findCommand = string.Format("descendant::command[name='{0}']", cmd);
+                string findCommand = string.Format(XMLTags.DecendantCommandName, cmd);
                 XmlNode commandNode = xmlCommands.SelectSingleNode(findCommand);
 
                 if (commandNode != null)
                 {
-                    XmlNode actionNode = commandNode.SelectSingleNode(@"action");
+                    XmlNode actionNode = commandNode.SelectSingleNode(XMLTags.Action);
 
                     if (actionNode != null)
                     {
@@ -218,7 +218,7 @@ namespace VLCRemote
 
             try
             {
-                string findCommand = @"descendant::" + param;
+                string findCommand = XMLTags.Decendant + param;
                 XmlNode paramNode = xmlStatus.SelectSingleNode(findCommand);
 
                 return paramNode.InnerText;
@@ -244,10 +244,10 @@ namespace VLCRemote
 
             try
             {
-                XmlNode node = xmlPlaylist.SelectSingleNode(@"descendant::leaf[@current='current']");
+                XmlNode node = xmlPlaylist.SelectSingleNode(XMLTags.DecendantLeafCurrent);
                 if (node != null)
                 {
-                    return node.Attributes.GetNamedItem("name").Value;
+                    return node.Attributes.GetNamedItem(XMLTags.Name).Value;
                 }
             }
             catch (Exception e)
@@ -263,8 +263,8 @@ namespace VLCRemote
         {
             // The playlist result is ignored; connection health is judged by the status request
             // alone.
-            _RunCommand(@"Playlist", null, xmlPlaylist);
-            return _RunCommand(@"GetStatus", null, xmlStatus);
+            _RunCommand(Commands.PlayList, null, xmlPlaylist);
+            return _RunCommand(Commands.Status, null, xmlStatus);
         }
 
         /// <summary>
@@ -275,20 +275,20 @@ namespace VLCRemote
         {
             try
             {
-                if (_RunCommand(@"Browse", rootFolder, xmlBrowse))
+                if (_RunCommand(Commands.Browse, rootFolder, xmlBrowse))
                 {
                     List<BrowseItemInfo> foundItems = new List<BrowseItemInfo>();
 
-                    XmlNodeList items = xmlBrowse.SelectNodes(@"descendant::element");
+                    XmlNodeList items = xmlBrowse.SelectNodes(XMLTags.DecendantElement);
                     foreach (XmlNode item in items)
                     {
-                        string name = item.Attributes.GetNamedItem("name").InnerText;
-                        bool isDir = (item.Attributes.GetNamedItem("type").InnerText == "directory") ? true : false;
+                        string name = item.Attributes.GetNamedItem(XMLTags.Name).InnerText;
+                        bool isDir = (item.Attributes.GetNamedItem(XMLTags.Type).InnerText == "directory") ? true : false;
 
                         long size;
                         try
                         {
-                            size = Convert.ToInt64(item.Attributes.GetNamedItem("size").InnerText);
+                            size = Convert.ToInt64(item.Attributes.GetNamedItem(XMLTags.Size).InnerText);
                         }
                         catch
                         {
@@ -300,16 +300,16 @@ namespace VLCRemote
                         {
                             // The reply's date text ends with a newline, which the format must
                             // match, e.g. "Mon Jan 05 13:04:59 2015\n".
-                            date = DateTime.ParseExact(item.Attributes.GetNamedItem("date").InnerText, "ddd MMM dd HH:mm:ss yyyy\n", System.Globalization.CultureInfo.InvariantCulture);
+                            date = DateTime.ParseExact(item.Attributes.GetNamedItem(XMLTags.Date).InnerText, XMLTags.DateTimeFormat, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         catch
                         {
                             date = DateTime.MinValue;
                         }
 
-                        string fullPath = item.Attributes.GetNamedItem("path").InnerText;
+                        string fullPath = item.Attributes.GetNamedItem(XMLTags.Path).InnerText;
 
-                        string extension = item.Attributes.GetNamedItem("extension").InnerText;
+                        string extension = item.Attributes.GetNamedItem(XMLTags.Extension).InnerText;
 
                         BrowseItemInfo info = new BrowseItemInfo(isDir, size, date, fullPath, name, extension);
 
