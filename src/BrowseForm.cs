@@ -324,7 +324,7 @@ namespace VLCRemote
         {
             // filterValues and the combo items are filled together by AddFilter, so the indexes
             // match.
-            string filter = (string)this.filterValues[this.comboBoxFilter.SelectedIndex];
+            string filter = this.filterValues[this.comboBoxFilter.SelectedIndex];
             if (filter == null || filter == "")
             {
                 this.fileExtentions = null;
